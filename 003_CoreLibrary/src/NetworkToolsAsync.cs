@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Web;
-using Microsoft.Runtime.CompilerServices;
 using Newtonsoft.Json;
 
 namespace CoreLibrary
@@ -23,7 +22,7 @@ namespace CoreLibrary
         /// <param name="filePath">Where to store the file</param>
         /// <param name="cookies">Optional, which cookies to pass</param>
         /// <returns></returns>
-        public static async void DownloadFile(string url, string filePath, CookieContainer cookies = null)
+        public static async Task DownloadFile(string url, string filePath, CookieContainer cookies = null)
         {
             // First attempt without a proxy
             bool exceptionCaught;

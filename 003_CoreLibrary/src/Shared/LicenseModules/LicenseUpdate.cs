@@ -37,7 +37,7 @@ namespace CoreLibrary.LicenseModules
                 Directory.CreateDirectory(config.AppFolder);
             var updatePath = Path.Combine(config.AppFolder, "UpdateSetup.exe");
             File.Delete(updatePath);
-            NetworkTools.DownloadFile(licResponse.UpdateUrl, updatePath, null);
+            NetworkToolsAsync.DownloadFile(licResponse.UpdateUrl, updatePath, null).Wait();
 
             // run setup and stop the app
             config.Logger.LogMsg("UpdateModule: Trying to run installer..", true, Log.LogLevel.Error);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -118,7 +119,7 @@ namespace CoreLibrary.Orm
             var httpParams = new HttpParams
             {
                 Cookie = cookies,
-                Data = NetworkTools.DictionaryToUrl(postData),
+                Data = NetworkToolsAsync.DictionaryToUrl(postData),
                 IsJson = false,
                 Url = "https://claims.iag.co.nz/orm/ormweb/repairer/worklist.do",
                 UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0",

@@ -83,7 +83,7 @@ namespace DorneRen.Core
                 var uri = new Uri(url);
                 string mediaName = System.IO.Path.GetFileName(uri.LocalPath);
                 string ext = System.IO.Path.GetExtension(mediaName).ToLowerInvariant().Replace(".", "");
-                System.IO.MemoryStream stream = NetworkTools.DownloadStream(url);
+                System.IO.MemoryStream stream = NetworkToolsAsync.DownloadStream(url).Result;
                 
                 if (ext == "jpg" || ext == "jpeg")
                 {

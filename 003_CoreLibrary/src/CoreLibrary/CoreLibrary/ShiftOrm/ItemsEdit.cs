@@ -101,7 +101,7 @@ namespace CoreLibrary.ShiftOrm
 
                 var post = ProcessSingleItem(item);
 
-                string content = NetworkTools.DictionaryToUrl(post);
+                string content = NetworkToolsAsync.DictionaryToUrl(post);
                 var res = await NetworkToolsAsync.HttpPost(PostUrl, content, _cookies, UserAgent, true);
                 string page = res.Body;
 

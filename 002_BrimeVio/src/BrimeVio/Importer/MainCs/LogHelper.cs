@@ -1,0 +1,44 @@
+using System;
+using CoreLibrary;
+using CoreLibrary.Log;
+
+namespace DorneRen.Common
+{
+    /// <summary> The file log, and the console as the Importer's visible log </summary>
+    public static class LogHelper
+    {
+        public static void LogVisual(string msg)
+        {
+            LogVisual(msg, LogLevel.Info, true);
+        }
+
+        public static void LogVisual(string msg, LogLevel level, bool fileLog)
+        {
+            Console.WriteLine(msg);
+            if (fileLog)
+            {
+                GlobalInst.Logger.LogMsg(msg, true, level);
+            }
+        }
+
+        public static void Info(string msg)
+        {
+            GlobalInst.Logger.LogMsg(msg, true, LogLevel.Info);
+        }
+
+        public static void InfoFormat(string format, params object[] args)
+        {
+            Info(string.Format(format, args));
+        }
+
+        public static void Warn(string msg)
+        {
+            GlobalInst.Logger.LogMsg(msg, true, LogLevel.Warning);
+        }
+
+        public static void ErrorFormat(string format, params object[] args)
+        {
+            GlobalInst.Logger.LogMsg(string.Format(format, args), true, LogLevel.Error);
+        }
+    }
+}

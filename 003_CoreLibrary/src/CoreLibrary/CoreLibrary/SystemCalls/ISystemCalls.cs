@@ -1,0 +1,9 @@
+namespace CoreLibrary
+{
+    public interface ISystemCalls
+    {
+        string GetUniqueId(string salt = "");
+
+        string GetCurrentUser();
+    }
+}
