@@ -8,7 +8,7 @@ namespace CoreLibrary.Orm
     public class OrmAuth
     {
         public const string UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0";
-        public const string WorkListUrl = "https://claims.insurer.example/orm/ormweb/repairer/worklist.do";
+        public static string WorkListUrl => OrmSite.Url + "/orm/ormweb/repairer/worklist.do";
 
         public static async Task<string> HandleAuth(string userName, string password, CookieContainer cookies)
         {
@@ -59,7 +59,7 @@ namespace CoreLibrary.Orm
 
             var httpParams = new HttpParams
             {
-                Url = "https://claims.insurer.example/pkmslogin.form",
+                Url = OrmSite.Url + "/pkmslogin.form",
                 Cookie = cookies,
                 Data = data,
                 IsJson = false,

@@ -44,14 +44,14 @@ namespace CoreLibrary.ShiftOrm
 
         public static async Task<int> GetInitialSeqNumber(CookieContainer cookies, string reqId, string workNumber)
         {
-            var url = string.Format("https://claims.insurer.example/orm/ormweb/repairer/quoteDetails.do?selectedMenuItem=4&workNumber={0}&r4qId={1}", workNumber, reqId);
+            var url = string.Format(Orm.OrmSite.Url + "/orm/ormweb/repairer/quoteDetails.do?selectedMenuItem=4&workNumber={0}&r4qId={1}", workNumber, reqId);
 
             var itemPageRet = await NetworkToolsAsync.HttpGet(url, cookies);
             var itemsPage = itemPageRet.Body;
 
             var doc = LoadOrmPage(itemsPage);
 
-            var node = doc.DocumentNode.SelectSingleNode("//input[@name='net.garteno.ormcore.taglib.RequestSequenceErrorsUtil']");
+            var node = doc.DocumentNode.SelectSingleNode("//input[@name='net.iaglimited.ormcore.taglib.RequestSequenceErrorsUtil']");
             if (node == null)
             {
                 return 1;

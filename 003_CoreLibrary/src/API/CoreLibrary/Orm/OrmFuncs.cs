@@ -60,17 +60,17 @@ namespace CoreLibrary.Orm
 
         public static async Task DoUnlock(string jobId, string reqId, CookieContainer cookies)
         {
-            var str = "https://claims.iag.co.nz/orm/ormweb/repairer/claimOverview.do?selectedMenuItem=0&workNumber={0}&r4qId={1}";
+            var str = OrmSite.Url + "/orm/ormweb/repairer/claimOverview.do?selectedMenuItem=0&workNumber={0}&r4qId={1}";
             str = String.Format(str, jobId, reqId);
             var ret = await NetworkToolsAsync.HttpGet(str, cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
 
-            ret = await NetworkToolsAsync.HttpGet("https://claims.iag.co.nz/orm/ormweb/repairer/worklist.do", cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
+            ret = await NetworkToolsAsync.HttpGet(OrmSite.Url + "/orm/ormweb/repairer/worklist.do", cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
         }
 
         public static async Task SetHtmlForm(CookieContainer cookies)
         {
             var hReq = new HttpParams {
-                Url = "https://claims.iag.co.nz/orm/ormweb/myPreferences.do",
+                Url = OrmSite.Url + "/orm/ormweb/myPreferences.do",
                 Cookie = cookies,
                 MethodHttp = HttpMethod.Get,
                 UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0",
@@ -121,7 +121,7 @@ namespace CoreLibrary.Orm
 
             var hReq1 = new HttpParams
             {
-                Url = "https://claims.iag.co.nz/orm/ormweb/myPreferences.do",
+                Url = OrmSite.Url + "/orm/ormweb/myPreferences.do",
                 Cookie = cookies,
                 Data = sb.ToString(),
                 IsJson = false,
@@ -133,7 +133,7 @@ namespace CoreLibrary.Orm
 
         public static async Task<string> GetOrmItemsPage(string jobId, string reqId, CookieContainer cookies)
         {
-            var str = "https://claims.iag.co.nz/orm/ormweb/repairer/quoteDetails.do?workNumber={0}&r4qId={1}&selectedMenuItem=4";
+            var str = OrmSite.Url + "/orm/ormweb/repairer/quoteDetails.do?workNumber={0}&r4qId={1}&selectedMenuItem=4";
             str = String.Format(str, jobId, reqId);
             var ret = await NetworkToolsAsync.HttpGet(str, cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
             return ret.Body;

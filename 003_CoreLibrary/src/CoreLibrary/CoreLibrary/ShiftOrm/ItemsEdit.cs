@@ -13,7 +13,7 @@ namespace CoreLibrary.ShiftOrm
     {
         public bool Cancel { get; set; }
 
-        private const string PostUrl = @"https://claims.iag.co.nz/orm/ormweb/repairer/quoteDetails.do";
+        private static string PostUrl => OrmSite.Url + "/orm/ormweb/repairer/quoteDetails.do";
 
         private const string UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0";
 
