@@ -14,7 +14,8 @@ fi
 
 dotnet build DorneRen.slnx -nologo -v quiet
 
-runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+packages=$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")
+runner="${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
 mono "$runner" tests/bin/Debug/net48/DorneRen.Tests.dll -noshadow | tee /tmp/dorneren-tests.log
 status=${PIPESTATUS[0]}
