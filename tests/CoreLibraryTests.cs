@@ -34,7 +34,7 @@ namespace DorneRen.Tests
             Assert.Equal("", restarted.ReadSetting("AqRootFolder"));
             Assert.Equal("0", restarted.ReadSetting("MiscSaveType", "0"));
             Assert.Equal("ACC1", restarted.GetAccountCode());
-            Assert.Single(File.ReadAllLines(restarted.GetIni().FilePath), l => l.StartsWith("QuotimFolder="));
+            Assert.Single(File.ReadAllLines(Path.Combine(GlobalInst.Pathes.GetAppFolder(), "Importer.ini")), l => l.StartsWith("QuotimFolder="));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace CoreLibrary.Config
     /// </summary>
     public class ImporterConfig : IAccModifier
     {
-        public const string FileName = "Importer.ini";
+        private const string FileName = "Importer.ini";
 
         private const string AccountCodeKey = "AccountCode";
 

@@ -10,11 +10,11 @@ namespace CoreLibrary.Config
     /// </summary>
     public class IniRw2
     {
-        public string FilePath { get; private set; }
+        private readonly string _filePath;
 
         public IniRw2(string filePath)
         {
-            FilePath = filePath;
+            _filePath = filePath;
         }
 
         public string Read(string section, string key)
@@ -74,13 +74,13 @@ namespace CoreLibrary.Config
 
         private List<string> ReadLines()
         {
-            return File.Exists(FilePath) ? new List<string>(File.ReadAllLines(FilePath, Encoding.UTF8)) : new List<string>();
+            return File.Exists(_filePath) ? new List<string>(File.ReadAllLines(_filePath, Encoding.UTF8)) : new List<string>();
         }
 
         private void Save(List<string> lines)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-            File.WriteAllLines(FilePath, lines, Encoding.UTF8);
+            Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
+            File.WriteAllLines(_filePath, lines, Encoding.UTF8);
         }
     }
 }
