@@ -68,7 +68,7 @@ namespace DorneRen.Tests
             {
                 new { Id = "e1", Account = "ACC1", Photos = new[] { "front.jpg", "back.jpg", "quote.pdf" }, CarReg = "ABC123", JobNum = "1234", Notes = "Rear bumper", Country = "Nz",
                       MetaData = new[] { new { Name = "customer_name", Value = "John Deer" } }, VehicleData = new { Make = "Toyota", Model = "Camry", Color = "Red" } },
-                new { Id = "e2", Account = "ACC1", Photos = new[] { "missing.jpg" }, CarReg = "XYZ9", JobNum = "77", Notes = "", Country = "Nz",
+                new { Id = "e2", Account = "ACC1", Photos = new[] { "missing.jpg", "back.jpg" }, CarReg = "XYZ9", JobNum = "77", Notes = "", Country = "Nz",
                       MetaData = new object[0], VehicleData = new { Make = "Mazda", Model = "3", Color = "" } },
                 new { Id = "e3", Account = "OTHER", Photos = new[] { "front.jpg" }, CarReg = "OTH1", JobNum = "5", Notes = "", Country = "Nz",
                       MetaData = new object[0], VehicleData = new { Make = "", Model = "", Color = "" } }
@@ -86,7 +86,12 @@ namespace DorneRen.Tests
                 GlobalInst.Config.WriteSetting("AttKeepAspectRatio", "True");
                 GlobalInst.Config.WriteSetting("AttIncludeRegNumber", "True");
 
-                Assert.True(BatchLoader.ProcessEstimates());
+                var console = new StringWriter();
+                var stdout = Console.Out;
+                Console.SetOut(console);
+                try { Assert.True(BatchLoader.ProcessEstimates()); }
+                finally { Console.SetOut(stdout); }
+                Assert.Matches(@"404.*URL: http://127\.0\.0\.1:\d+/.*missing\.jpg", console.ToString());
 
                 foreach (var system in new[] { "misc", "quotim", "sam", "fq" })
                 {
@@ -96,7 +101,7 @@ namespace DorneRen.Tests
                     using (var second = new Bitmap(Path.Combine(folder, "0002.jpg")))
                         Assert.Equal(new Size(300, 400), second.Size);
                     Assert.Equal("%PDF-1.4 quote", File.ReadAllText(Path.Combine(folder, "0003.pdf")));
-                    Assert.Empty(Directory.GetFiles(Path.Combine(root, system, "77"), "0*"));
+                    Assert.Equal(new[] { "0001.jpg" }, Directory.GetFiles(Path.Combine(root, system, "77"), "0*").Select(Path.GetFileName));
                 }
                 Assert.Equal("Rear bumper", File.ReadAllText(Path.Combine(root, "quotim", "1234", "notes.txt")));
 
@@ -151,8 +156,10 @@ namespace DorneRen.Tests
             var root = TestEnv.NewTempDir();
             Directory.CreateDirectory(Path.Combine(root, "41"));
             Directory.CreateDirectory(Path.Combine(root, "2020_01_02"));
-            new MiscIntegrator().ProcessPhotos(root, Est("000"), new List<PhotoObject> { Photo("pdf") }, 0, "CQ");
+            new MiscIntegrator().ProcessPhotos(root, Est("000"), new List<PhotoObject> { Photo("pdf") }, 0, "Misc");
             Assert.True(File.Exists(Path.Combine(root, "42", "0001.pdf")));
+            new MiscIntegrator().ProcessPhotos(root, Est("000"), new List<PhotoObject> { Photo("pdf") }, 0, "CQ");
+            Assert.True(File.Exists(Path.Combine(root, "000", "0001.pdf")));
         }
 
         [Fact]
@@ -175,7 +182,7 @@ namespace DorneRen.Tests
                 Assert.Equal(new[] { "rego=AAA444", "img-count=2", "make=Toyota", "model=Camry", "colour=Red", "vin=VIN1", "chassis-number=CH1",
                     "warrant-of-fitness-expiry=04-03-2027", "customer_name=John Deer", "phone_number=", "address=", "claim_number=CL9" },
                     File.ReadAllLines(Path.Combine(root, "000", "metadata.kvp")));
-                Assert.True(File.Exists(Path.Combine(root, "1", "0002.jpg")));
+                Assert.True(File.Exists(Path.Combine(root, "000", "0002.jpg")));
 
                 est.CarReg = "UNKNOWN";
                 new QuotimIntegrator().HandleEstimate(new List<PhotoObject>(), est);

@@ -35,14 +35,14 @@ namespace DorneRen.ImportLogic
         public void ProcessPhotos(string rootFolder, Estimate est, List<PhotoObject> photos, int saveType, string systemName)
         {
             Directory.CreateDirectory(rootFolder);
+            //Only Misc photos go to the Misc backup folders, and only Misc numbers a "000" job on from the last folder
+            bool isMisc = systemName == GetName();
             var folders = new List<string>();
-            if (saveType == 0 || saveType == 2) folders.Add(GetJobFolder(rootFolder, est));
+            if (saveType == 0 || saveType == 2) folders.Add(GetJobFolder(rootFolder, est, isMisc));
             if (saveType == 1 || saveType == 2) folders.Add(Utils.MakeValidFileName(est.CarReg));
             if (saveType == 3) folders.Add(string.Format("{0:yyyy_MM_dd}", DateTime.Now));
             if (saveType == 4) folders.Add(GetCarFolder(rootFolder, est));
 
-            //Only Misc photos go to the Misc backup folders
-            bool isMisc = systemName == GetName();
             string secondSavePath = isMisc ? GlobalInst.Config.ReadSetting("MiscSecondSaveFolder", "") : "";
             string thirdSavePath = isMisc ? GlobalInst.Config.ReadSetting("MiscThirdSaveFolder", "") : "";
 
@@ -61,9 +61,9 @@ namespace DorneRen.ImportLogic
             LogHelper.InfoFormat("{0}: {1} photos saved", systemName, photos.Count);
         }
 
-        private static string GetJobFolder(string rootFolder, Estimate est)
+        private static string GetJobFolder(string rootFolder, Estimate est, bool isMisc)
         {
-            if (est.JobNum == "000")
+            if (isMisc && est.JobNum == "000")
                 return (MiscTools.GetLastFolderIndex(rootFolder) + 1).ToString();
             return Utils.MakeValidFileName(est.JobNum);
         }

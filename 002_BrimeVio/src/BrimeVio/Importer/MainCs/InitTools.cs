@@ -7,6 +7,7 @@ namespace DorneRen.Common
         public static void Init()
         {
             GlobalInst.Init(new CoreLibrary.Config.ImporterConfig(), new CoreLibraryUi.CommonSystem(), "DorneRen", "Importer", 231);
+            GlobalInst.VisualLogger = new ConsoleLogger();
         }
 
         public static void StartLicenseModule()

@@ -41,4 +41,28 @@ namespace DorneRen.Common
             GlobalInst.Logger.LogMsg(string.Format(format, args), true, LogLevel.Error);
         }
     }
+
+    /// <summary> The Importer's visible log: each message to the console, and to the file log where fileLog is true </summary>
+    public class ConsoleLogger : ILogger
+    {
+        public void LogInfo(string msg, bool fileLog = true)
+        {
+            LogHelper.LogVisual(msg, LogLevel.Info, fileLog);
+        }
+
+        public void LogError(string msg, bool fileLog = true)
+        {
+            LogHelper.LogVisual(msg, LogLevel.Error, fileLog);
+        }
+
+        public void LogException(Exception ex, bool fileLog = true, string source = "")
+        {
+            LogHelper.LogVisual(Logger.TransformException(ex, source), LogLevel.Error, fileLog);
+        }
+
+        public void LogMsg(string msg, bool fileLog = true, LogLevel level = LogLevel.Error)
+        {
+            LogHelper.LogVisual(msg, level, fileLog);
+        }
+    }
 }
