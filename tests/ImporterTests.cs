@@ -148,6 +148,11 @@ namespace DorneRen.Tests
             if (saveType == 2) Assert.True(File.Exists(Path.Combine(root, "1234", "0004.jpg")));
             Assert.Equal(saveType != 8, File.Exists(Path.Combine(second, expected)));
             Assert.Equal(saveType != 7 && saveType != 8, File.Exists(Path.Combine(third, expected)));
+
+            // a later batch of PDFs numbers on after the files of every kind already there
+            new MiscIntegrator().HandleEstimate(new List<PhotoObject> { Photo("pdf") }, est);
+            new MiscIntegrator().HandleEstimate(new List<PhotoObject> { Photo("pdf") }, est);
+            Assert.Equal(saveType == 0 ? 4 : 3, Directory.GetFiles(Path.GetDirectoryName(Path.Combine(root, expected))).Length);
         }
 
         [Fact]

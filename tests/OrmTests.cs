@@ -146,7 +146,7 @@ namespace DorneRen.Tests
             Assert.False(new MiscItem().IsValid());
             Assert.True(new PaintItem().IsValid());
             Assert.Equal("None; Door; ; 1.5", repair.ToCompareString());
-            Assert.Equal("Door; ; ", ((GenericItem)repair).ToCompareString());
+            Assert.Equal("None; Door; ; 1.5", ((GenericItem)repair).ToCompareString());
             Assert.Equal("Grille; ; 2", new PartItem { UnitName = "Grille", Qty = 2 }.ToCompareString());
 
             ItemTools.DuplicateAuth(repair);
@@ -166,15 +166,16 @@ namespace DorneRen.Tests
                 new RepairItem { Type = ItemDataType.Repair, UnitName = "Front bumper", Comments = "scratch", Hours = 1.5, Rate = 80 },
                 new PaintItem { Type = ItemDataType.PaintOther, UnitName = "Wax", Units = 2, Rate = 10 },
                 new PartItem { Type = ItemDataType.Parts, UnitName = "Grille", Qty = 1, Price = 210.5, SourceCode = "NEW" },
-                new MiscItem { Type = ItemDataType.Misc, UnitName = "Sundries", Comments = "x", Price = 12.5 }
+                new MiscItem { Type = ItemDataType.Misc, UnitName = "Sundries", Comments = "x", Price = 12.5 },
+                new RepairItem { Type = ItemDataType.Repair, UnitName = "Front bumper", Comments = "scratch", Hours = 3, Rate = 80 }
             };
             new GenOrmImport(_ui).Import(items, _cookies, "1001", "2001").Wait();
 
             var quote = Quote("1001");
-            Assert.Equal(9, (int)quote["seq"]);
+            Assert.Equal(10, (int)quote["seq"]);
             Assert.Equal(1, (int)quote["unlocks"]);
             var added = quote["items"].Skip(13).ToList();
-            Assert.Equal(new[] { "PaintOther Wax", "Parts Grille" }, added.Select(i => i["type"] + " " + i["name"]));
+            Assert.Equal(new[] { "PaintOther Wax", "Parts Grille", "Repair Front bumper" }, added.Select(i => i["type"] + " " + i["name"]));
             Assert.Equal(20, (double)added[0]["total"]);
             Assert.Equal("NEW", (string)added[1]["source"]);
             Assert.Contains("Skipping existing item in ORM: Front bumper", _ui.Lines);
@@ -191,6 +192,7 @@ namespace DorneRen.Tests
             Assert.Equal("Please set initial parameters for quote in ORM. Orientation is not set.", error("1002", new MiscItem { UnitName = "Fee", Price = 2, Orientation = "" }));
             Assert.Equal("ORM error: Item description and category must be entered", error("1002", new MiscItem { UnitName = "", Price = 2 }));
             Assert.Equal("Claim is locked. Please unlock it first.", error("1003", new MiscItem { UnitName = "Fee", Price = 2 }));
+            Assert.Equal(3, (int)Quote("1002")["unlocks"]);
             OrmFuncs.DoUnlock("1003", "2003", _cookies).Wait();
             Assert.Empty(Quote("1002")["items"]);
             new GenOrmImport(_ui).Import(new List<GenericItem> { new MiscItem { UnitName = "Fee", Price = 2 } }, _cookies, "1003", "2003").Wait();

@@ -34,7 +34,7 @@ namespace DorneRen.ImportLogic.MiscHelper
             string thirdSavePath = GlobalInst.Config.ReadSetting("MiscThirdSaveFolder", "");
 
             //Smart file numbering
-            int i = GetFileIndex(wd, corePart, "jpg");
+            int i = GetFileIndex(wd, corePart, "*");
             foreach (PhotoObject photo in photos)
             {
                 i++;

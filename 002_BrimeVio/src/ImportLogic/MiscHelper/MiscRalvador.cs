@@ -17,14 +17,14 @@ namespace DorneRen.ImportLogic.MiscHelper
             quoteName = Utils.MakeValidFileName(quoteName);
             string wd = Path.Combine(MiscIntegrator.AppFolder, quoteName);
 
-            string namePrefix = est.CarReg + "_" + est.JobNum + "_image_";
+            string namePrefix = Utils.MakeValidFileName(est.CarReg + "_" + est.JobNum + "_image_");
 
             Directory.CreateDirectory(wd);
 
             string secondSavePath = GlobalInst.Config.ReadSetting("MiscSecondSaveFolder", "");
 
             //Smart file numbering
-            int i = Utils.ExtractLastImageIndex(wd, namePrefix, namePrefix + "*.jpg", 0);
+            int i = Utils.ExtractLastImageIndex(wd, namePrefix, namePrefix + "*.*", 0);
 
             foreach (PhotoObject photo in photos)
             {

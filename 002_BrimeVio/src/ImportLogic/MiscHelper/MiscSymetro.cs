@@ -42,7 +42,7 @@ namespace DorneRen.ImportLogic.MiscHelper
             corePart = Utils.MakeValidFileName(corePart);
 
             //Smart file numbering
-            int i = GetFileIndex(path, corePart, "jpg");
+            int i = GetFileIndex(path, corePart, "*");
 
             foreach (PhotoObject photo in photos)
             {

@@ -36,7 +36,7 @@ namespace DorneRen.ImportLogic.MiscHelper
             string[] directories = Directory.GetDirectories(rootFolder);
             foreach (var dir in directories)
             {
-                string folderName = Path.GetFileNameWithoutExtension(dir);
+                string folderName = Path.GetFileName(dir);
                 if (folderName.ToLowerInvariant().StartsWith(quoteName.ToLowerInvariant()))
                     return folderName;
             }

@@ -402,7 +402,7 @@ namespace CoreLibrary.ShiftOrm
         {
             colIndex = colIndex * 2 + 1;
 
-            if (row.ChildNodes.Count < colIndex)
+            if (row.ChildNodes.Count <= colIndex)
             {
                 if (throwEx)
                 {

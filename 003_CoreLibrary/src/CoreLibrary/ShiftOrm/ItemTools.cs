@@ -70,12 +70,11 @@ namespace CoreLibrary.ShiftOrm
                 }
 
                 var pvalue = pinfo.GetValue(item, null);
-                sb.Append(pinfo.Name).Append(": ");
 
                 var value = pvalue as string;
                 if (!string.IsNullOrEmpty(value))
                 {
-                    sb.Append(value).Append("; ");
+                    sb.Append(pinfo.Name).Append(": ").Append(value).Append("; ");
                 }
 
                 if (pvalue is double)
@@ -84,7 +83,7 @@ namespace CoreLibrary.ShiftOrm
                     if (!CommonTools.IsDoubleZero(dvalue))
                     {
                         // ReSharper disable once LocalizableElement
-                        sb.Append(CommonTools.DoubleToStr(dvalue)).Append("; ");
+                        sb.Append(pinfo.Name).Append(": ").Append(CommonTools.DoubleToStr(dvalue)).Append("; ");
                     }
                 }
             }

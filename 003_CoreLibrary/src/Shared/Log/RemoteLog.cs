@@ -22,7 +22,7 @@ namespace CoreLibrary.Log
 
         public void LogInfo(string msg, bool fileLog = true)
         {
-            LogMsg(msg, fileLog, LogLevel.Error);
+            LogMsg(msg, fileLog, LogLevel.Info);
         }
 
         public void LogError(string msg, bool fileLog = true)

@@ -26,7 +26,9 @@ namespace DorneRen.Core
                 bool equievalentAspectRatio = GlobalInst.Config.ReadBoolSetting("AttKeepAspectRatio");
                 bool addPadding = GlobalInst.Config.ReadBoolSetting("AttAddPadding");
 
-                originalImage = ResizeImage(originalImage, maxResWidth, maxResHeight, equievalentAspectRatio, addPadding);
+                var resizedImage = ResizeImage(originalImage, maxResWidth, maxResHeight, equievalentAspectRatio, addPadding);
+                originalImage.Dispose();
+                originalImage = resizedImage;
             }
             /*****/
 
@@ -40,9 +42,11 @@ namespace DorneRen.Core
 
             if (isRightTopOutputActive)
             {
-                using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+                using (var measureImage = new Bitmap(1, 1))
+                using (Graphics g = Graphics.FromImage(measureImage))
+                using (var measureFont = new Font("Arial", fontSize, FontStyle.Regular, GraphicsUnit.Pixel))
                 {
-                    SizeF sizeOfString = g.MeasureString(imageStampStr, new Font("Arial", fontSize, FontStyle.Regular, GraphicsUnit.Pixel));
+                    SizeF sizeOfString = g.MeasureString(imageStampStr, measureFont);
                     origin = new Point(originalImage.Width - ((int)sizeOfString.Width + 20), 20);
                 }
             }
@@ -50,7 +54,7 @@ namespace DorneRen.Core
             graphicsPath.AddString(imageStampStr, fontFamily, (int)FontStyle.Regular, fontSize, origin, StringFormat.GenericDefault);
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             graphics.FillPath(Brushes.Black, graphicsPath);
-            graphics.DrawPath(new Pen(Brushes.White, 1), graphicsPath);
+            using (var pen = new Pen(Brushes.White, 1)) graphics.DrawPath(pen, graphicsPath);
             /*****/
 
             MemoryStream newImageStream = null;
@@ -62,10 +66,15 @@ namespace DorneRen.Core
             catch (Exception ex)
             {
                 LogHelper.ErrorFormat("Exception occured while trying to save image: {0}", ex);
+                throw;
             }
-
-            graphics.Dispose();
-            originalImage.Dispose();
+            finally
+            {
+                graphics.Dispose();
+                graphicsPath.Dispose();
+                fontFamily.Dispose();
+                originalImage.Dispose();
+            }
             return newImageStream;
         }
 

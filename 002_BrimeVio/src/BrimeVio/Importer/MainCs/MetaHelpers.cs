@@ -76,7 +76,7 @@ namespace DorneRen.Common
                 metadata.Add("first_name", new MetaType { Value = tokens[0]});
                 if (tokens.Length >= 2)
                 {
-                    metadata.Add("last_name", new MetaType { Value = tokens[1]});
+                    metadata.Add("last_name", new MetaType { Value = tokens[tokens.Length - 1]});
                 }
             }
         }

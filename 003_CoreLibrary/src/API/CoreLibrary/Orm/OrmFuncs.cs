@@ -87,7 +87,7 @@ namespace CoreLibrary.Orm
             var doc = new HtmlDocument();
             doc.LoadHtml(body);
             var nodeForms = doc.DocumentNode.SelectNodes("//form")[0];
-            var nodes = nodeForms.SelectNodes("//input");
+            var nodes = nodeForms.SelectNodes(".//input");
             
             if (nodes.Count() < 5)
                 throw new Exception("Number of form elements in input form is too small!");

@@ -54,10 +54,15 @@ namespace CoreLibrary.ShiftOrm
                 items = await ExcludeExistingItems(items);
                 if (items.Count > 0)
                 {
-                    await InnerImport(items);
-
-                    _reverseUi.LogMsg("Unlocking estimate...", Log.LogLevel.Info);
-                    await OrmFuncs.DoUnlock(_jobId, _reqId, _cookies);
+                    try
+                    {
+                        await InnerImport(items);
+                    }
+                    finally
+                    {
+                        _reverseUi.LogMsg("Unlocking estimate...", Log.LogLevel.Info);
+                        await OrmFuncs.DoUnlock(_jobId, _reqId, _cookies);
+                    }
                 }
                 else
                 {
@@ -93,11 +98,12 @@ namespace CoreLibrary.ShiftOrm
         {
             _seqNum = await Utils.GetInitialSeqNumber(_cookies, _reqId, _jobId);
 
-            int step = 100/items.Count, pos = 0;
+            double step = 100.0/items.Count;
+            int pos = 0;
 
             foreach (var item in items)
             {
-                _reverseUi.UpdateProgress(step*pos);
+                _reverseUi.UpdateProgress((int)(step*pos));
 
                 var post = ProcessSingleItem(item);
 

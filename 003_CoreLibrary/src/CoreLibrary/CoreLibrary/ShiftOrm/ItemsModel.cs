@@ -25,7 +25,7 @@ namespace CoreLibrary.ShiftOrm
             return Type + "; " + UnitName + "; " + ItemTools.ItemToString(this);
         }
 
-        public string ToCompareString()
+        public virtual string ToCompareString()
         {
             return UnitName + "; " + Comments + "; ";
         }
@@ -49,7 +49,7 @@ namespace CoreLibrary.ShiftOrm
             return !CommonTools.IsDoubleZero(Hours) && !CommonTools.IsDoubleZero(Rate);
         }
 
-        public new string ToCompareString()
+        public override string ToCompareString()
         {
             return Type + @"; " + base.ToCompareString() + CommonTools.DoubleToStr(Hours);
         }
@@ -75,7 +75,7 @@ namespace CoreLibrary.ShiftOrm
             return true;
         }
 
-        public new string ToCompareString()
+        public override string ToCompareString()
         {
             return Type + @"; " + base.ToCompareString() + CommonTools.DoubleToStr(Units);
         }
@@ -106,7 +106,7 @@ namespace CoreLibrary.ShiftOrm
             return !CommonTools.IsDoubleZero(Price) && !CommonTools.IsDoubleZero(Qty);
         }
 
-        public new string ToCompareString()
+        public override string ToCompareString()
         {
             return base.ToCompareString() + CommonTools.DoubleToStr(Qty);
         }
@@ -124,7 +124,7 @@ namespace CoreLibrary.ShiftOrm
             return !CommonTools.IsDoubleZero(Price);
         }
 
-        public new string ToCompareString()
+        public override string ToCompareString()
         {
             return base.ToCompareString() + CommonTools.DoubleToStr(Price);
         }
