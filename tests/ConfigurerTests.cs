@@ -33,8 +33,8 @@ namespace DorneRen.Tests
         [Fact]
         public void EverySavedControlIsASettingTheImporterReads()
         {
-            var window = File.ReadAllText(TestEnv.RepoFile("001_Configurer/src/configwindow.xaml"));
-            var code = File.ReadAllText(TestEnv.RepoFile("001_Configurer/src/configwindow.xaml.cs"));
+            var window = File.ReadAllText(TestEnv.RepoFile("Configurer/ConfigWindow.xaml"));
+            var code = File.ReadAllText(TestEnv.RepoFile("Configurer/ConfigWindow.xaml.cs"));
             var saved = Regex.Match(code, @"new Control\[\] \{([^}]*)\}").Groups[1].Value.Split(',').Select(s => s.Trim()).ToList();
             var ini = GlobalInst.Config.GetIni();
             foreach (var name in saved)
