@@ -254,8 +254,7 @@ namespace CoreLibrary
 
             try
             {
-                var responseBase = await request.GetResponseAsync();
-                response = (HttpWebResponse)responseBase;
+                response = (HttpWebResponse)await request.GetResponseAsync();
             }
             catch (WebException we)
             {
@@ -266,10 +265,10 @@ namespace CoreLibrary
             
 
             var responseTxt = "";
-            int responsePg = 0;
+            int statusCode = 0;
             if (response != null)
             {
-                responsePg = (int)response.StatusCode;
+                statusCode = (int)response.StatusCode;
             
                 using (var reader = new StreamReader(response.GetResponseStream()))
                     responseTxt = await reader.ReadToEndAsync();
@@ -277,7 +276,7 @@ namespace CoreLibrary
 
             var httpResp = new HttpReturn
             {
-                RespCode = responsePg,
+                RespCode = statusCode,
                 Body = responseTxt,
                 Cookie = inputs.Cookie
             };

@@ -27,14 +27,14 @@ namespace CoreLibrary.Log
     }
 
     /// <summary>
-    /// ErrorLevel extensions.
+    /// LogLevel extensions.
     /// </summary>
-    public static class ErrorLevelExtensions
+    public static class LogLevelExtensions
     {
         /// <summary>
-        /// Converts ErrorLevel to string.
+        /// Converts LogLevel to string.
         /// </summary>
-        /// <param name="me">ErrorLevel value.</param>
+        /// <param name="me">LogLevel value.</param>
         /// <returns>string value.</returns>
         public static string ToFriendlyString(this LogLevel me)
         {
@@ -54,9 +54,9 @@ namespace CoreLibrary.Log
         }
 
         /// <summary>
-        /// Converts ErrorLevel to int.
+        /// Converts LogLevel to int.
         /// </summary>
-        /// <param name="me">ErrorLevel value.</param>
+        /// <param name="me">LogLevel value.</param>
         /// <returns>int value.</returns>
         public static int ToFriendlyInt(this LogLevel me)
         {

@@ -62,9 +62,9 @@ namespace CoreLibrary.Orm
         {
             var str = OrmSite.Url + "/orm/ormweb/repairer/claimOverview.do?selectedMenuItem=0&workNumber={0}&r4qId={1}";
             str = String.Format(str, jobId, reqId);
-            var ret = await NetworkToolsAsync.HttpGet(str, cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
+            await NetworkToolsAsync.HttpGet(str, cookies, OrmAuth.UserAgent, true);
 
-            ret = await NetworkToolsAsync.HttpGet(OrmSite.Url + "/orm/ormweb/repairer/worklist.do", cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
+            await NetworkToolsAsync.HttpGet(OrmAuth.WorkListUrl, cookies, OrmAuth.UserAgent, true);
         }
 
         public static async Task SetHtmlForm(CookieContainer cookies)
@@ -73,7 +73,7 @@ namespace CoreLibrary.Orm
                 Url = OrmSite.Url + "/orm/ormweb/myPreferences.do",
                 Cookie = cookies,
                 MethodHttp = HttpMethod.Get,
-                UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0",
+                UserAgent = OrmAuth.UserAgent,
                 UseTls = true
             };
             var hRet = await NetworkToolsAsync.HttpRequestEx(hReq);
@@ -125,17 +125,17 @@ namespace CoreLibrary.Orm
                 Cookie = cookies,
                 Data = sb.ToString(),
                 IsJson = false,
-                UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0",
+                UserAgent = OrmAuth.UserAgent,
                 UseTls = true
             };
-            var hRet1 = await NetworkToolsAsync.HttpRequestEx(hReq1);
+            await NetworkToolsAsync.HttpRequestEx(hReq1);
         }
 
         public static async Task<string> GetOrmItemsPage(string jobId, string reqId, CookieContainer cookies)
         {
             var str = OrmSite.Url + "/orm/ormweb/repairer/quoteDetails.do?workNumber={0}&r4qId={1}&selectedMenuItem=4";
             str = String.Format(str, jobId, reqId);
-            var ret = await NetworkToolsAsync.HttpGet(str, cookies, "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0", true);
+            var ret = await NetworkToolsAsync.HttpGet(str, cookies, OrmAuth.UserAgent, true);
             return ret.Body;
         }
     }

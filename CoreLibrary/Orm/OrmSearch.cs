@@ -121,8 +121,8 @@ namespace CoreLibrary.Orm
                 Cookie = cookies,
                 Data = NetworkToolsAsync.DictionaryToUrl(postData),
                 IsJson = false,
-                Url = OrmSite.Url + "/orm/ormweb/repairer/worklist.do",
-                UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0",
+                Url = OrmAuth.WorkListUrl,
+                UserAgent = OrmAuth.UserAgent,
                 UseTls = true,
             };
 

@@ -15,7 +15,7 @@ namespace CoreLibrary.ShiftOrm
 
         private static string PostUrl => OrmSite.Url + "/orm/ormweb/repairer/quoteDetails.do";
 
-        private const string UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64; rv:31.0) Gecko/20130401 Firefox/31.0";
+        private const string UserAgent = OrmAuth.UserAgent;
 
         private string _prevPage = "no page";
 

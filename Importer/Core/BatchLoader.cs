@@ -91,8 +91,7 @@ namespace DorneRen.Core
                     stream = ImageProcessing.ImageTransforms(stream, stampStr);
                 }
 
-                var photo = new PhotoObject() { MediaName = mediaName, Data = stream, Ext = ext };
-                return photo;
+                return new PhotoObject() { MediaName = mediaName, Data = stream, Ext = ext };
             }
             catch (Exception err)
             {

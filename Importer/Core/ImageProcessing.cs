@@ -120,8 +120,7 @@ namespace DorneRen.Core
 
             }
 
-            var result = string.Join(Environment.NewLine, inputStrings);
-            return result;
+            return string.Join(Environment.NewLine, inputStrings);
         }
 
         private static int ParseFontSizeFromSettings()
@@ -144,10 +143,6 @@ namespace DorneRen.Core
         /// <summary> Resize the image to the specified width and height. </summary>       
         public static Bitmap ResizeImage(Bitmap originalImage, int maximumWidth, int maximumHeight, bool enforceRatio, bool addPadding)
         {
-            ImageCodecInfo.GetImageEncoders();
-            var encoderParameters = new EncoderParameters(1);
-            encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-
             int newWidth = maximumWidth;
             int newHeight = maximumHeight;
             int resizedWidth = maximumWidth;
@@ -156,8 +151,8 @@ namespace DorneRen.Core
 
             if (enforceRatio)
             {
-                double widthProportionRatio = (double)maximumWidth / (double)originalImage.Width;
-                double heightProportionRatio = (double)maximumHeight / (double)originalImage.Height;
+                double widthProportionRatio = (double)maximumWidth / originalImage.Width;
+                double heightProportionRatio = (double)maximumHeight / originalImage.Height;
                 double newRatio = widthProportionRatio < heightProportionRatio ? widthProportionRatio : heightProportionRatio;
 
                 resizedHeight = (int)(originalImage.Height * newRatio);
